@@ -1,0 +1,44 @@
+using log4net;
+
+namespace Privenex.ProcesoExcelSufijos
+{
+    public class Log4NetLogger : DA.ILogger
+    {
+        private readonly ILog log;
+        public Log4NetLogger(string nombre)
+        {
+            log = LogManager.GetLogger(nombre);
+
+        }
+
+        /// <summary>
+        /// Levels outside the five listed fall to default and nothing is logged. ex may be null,
+        /// which log4net accepts for a message without an exception.
+        /// </summary>
+        public void EscribirLog(DA.NivelLog nivel, string error, System.Exception ex = null)
+        {
+
+            switch (nivel)
+            {
+                case DA.NivelLog.debug:
+                    log.Debug(error, ex);
+                    break;
+                case DA.NivelLog.info:
+                    log.Info(error,ex);
+                    break;
+                case DA.NivelLog.warn:
+                    log.Warn(error, ex);
+                    break;
+                case DA.NivelLog.error:
+                    log.Error(error, ex);
+                    break;
+                case DA.NivelLog.fatal:
+                    log.Fatal(error, ex);
+                    break;
+                default:
+                    break;
+            }
+
+        }
+    }
+}
