@@ -20,19 +20,19 @@ namespace Privenex.ProcesoExcelSufijos
 
             switch (nivel)
             {
-                case DA.NivelLog.debug:
+                case DA.NivelLog.Debug:
                     log.Debug(error, ex);
                     break;
-                case DA.NivelLog.info:
+                case DA.NivelLog.Info:
                     log.Info(error,ex);
                     break;
-                case DA.NivelLog.warn:
+                case DA.NivelLog.Warning:
                     log.Warn(error, ex);
                     break;
-                case DA.NivelLog.error:
+                case DA.NivelLog.Error:
                     log.Error(error, ex);
                     break;
-                case DA.NivelLog.fatal:
+                case DA.NivelLog.Fatal:
                     log.Fatal(error, ex);
                     break;
                 default:
