@@ -46,7 +46,7 @@ namespace NPOI.XSSF.UserModel
                     for (int c = 0; c < _AreaWidth; c++)
                     {
                         ICell cell = sheet.GetRow(r + _StartRowNum).GetCell(c + _StartColNum, MissingCellPolicy.CREATE_NULL_AS_BLANK);
-                        if (cell.CellType == CellType.NUMERIC)
+                        if (cell.CellType == CellType.Numeric)
                         {
                             //Get the value and check to see if it is a date or a number and check to see if we should return it
 
@@ -69,7 +69,7 @@ namespace NPOI.XSSF.UserModel
                                 ret[r, c] = cell.NumericCellValue;
                             }
                         }
-                        else if (cell.CellType == CellType.FORMULA && ReturnFormulaResults != false)
+                        else if (cell.CellType == CellType.Formula && ReturnFormulaResults != false)
                         {
                             // Reading a formula whose result is not numeric throws
                             // InvalidOperationException, and that cell becomes NaN.
@@ -113,11 +113,11 @@ namespace NPOI.XSSF.UserModel
                     for (int c = 0; c < _AreaWidth; c++)
                     {
                         ICell cell = sheet.GetRow(r + _StartRowNum).GetCell(c + _StartColNum, MissingCellPolicy.CREATE_NULL_AS_BLANK);
-                        if (cell.CellType == CellType.STRING)
+                        if (cell.CellType == CellType.String)
                         {
                             ret[r, c] = cell.StringCellValue;
                         }
-                        else if (cell.CellType == CellType.FORMULA)
+                        else if (cell.CellType == CellType.Formula)
                         {
                             //Return either the formula or returns
                             try
@@ -165,9 +165,9 @@ namespace NPOI.XSSF.UserModel
                     for (int c = 0; c < _AreaWidth; c++)
                     {
                         ICell cell = sheet.GetRow(r + _StartRowNum).GetCell(c + _StartColNum, MissingCellPolicy.CREATE_NULL_AS_BLANK);
-                        if (cell.CellType == CellType.NUMERIC && DateUtil.IsCellDateFormatted((NPOI.SS.UserModel.ICell)cell) && cell.CellType != CellType.BLANK)
+                        if (cell.CellType == CellType.Numeric && DateUtil.IsCellDateFormatted((NPOI.SS.UserModel.ICell)cell) && cell.CellType != CellType.Blank)
                         {
-                            ret[r, c] = cell.DateCellValue;
+                            ret[r, c] = cell.DateCellValue.Value;
                         }
                         else
                         {
@@ -202,25 +202,25 @@ namespace NPOI.XSSF.UserModel
 
                     switch (cell.CellType)
                     {
-                        case CellType.BLANK:
+                        case CellType.Blank:
                             // A blank cell reads as 0 numerically, so it gives that number's text.
                             ret[r, c] = cell.NumericCellValue.ToString();
                             break;
-                        case CellType.FORMULA:
+                        case CellType.Formula:
                             // Formula cells return the formula text, not its result.
                             ret[r, c] = cell.CellFormula;
                             break;
-                        case CellType.NUMERIC:
+                        case CellType.Numeric:
                             if (DateUtil.IsCellDateFormatted((NPOI.SS.UserModel.ICell)cell))
                             {
-                                ret[r, c] = cell.DateCellValue.ToString(DateTimeFormat);
+                                ret[r, c] = cell.DateCellValue.Value.ToString(DateTimeFormat);
                             }
                             else
                             {
                                 ret[r, c] = cell.NumericCellValue.ToString(NumberFormat);
                             }
                             break;
-                        case CellType.STRING:
+                        case CellType.String:
                             ret[r, c] = cell.StringCellValue;
                             break;
                     }
@@ -357,11 +357,11 @@ namespace NPOI.XSSF.UserModel
                             XLCell.SetCellValue(Double2DCells[r, c]);
                         }
 
-                        XLCell.SetCellType(CellType.NUMERIC);
+                        XLCell.SetCellType(CellType.Numeric);
                     }
                     catch (System.InvalidOperationException)
                     {
-                        XLCell.SetCellType(CellType.NUMERIC);
+                        XLCell.SetCellType(CellType.Numeric);
                     }
 
                 }
@@ -396,7 +396,7 @@ namespace NPOI.XSSF.UserModel
                     // The date is stored as a numeric serial, so it only displays as a date
                     // through the style's data format.
                     XLCell.SetCellValue(Date2DCells[r, c]);
-                    XLCell.SetCellType(CellType.NUMERIC);
+                    XLCell.SetCellType(CellType.Numeric);
                     CellStyle = XLCell.CellStyle;
 
                     // A date-formatted clone is created the first time each existing style is met.
@@ -431,7 +431,7 @@ namespace NPOI.XSSF.UserModel
                         XLCell = XLrow.CreateCell(_StartColNum + c);
                     }
                     XLCell.SetCellValue(String2DCells[r, c]);
-                    XLCell.SetCellType(CellType.STRING);
+                    XLCell.SetCellType(CellType.String);
                 }
             }
         }

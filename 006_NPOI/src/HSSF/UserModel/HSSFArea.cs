@@ -137,9 +137,57 @@ namespace NPOI.HSSF.UserModel
 
             }
 
+            /// <summary>
+            /// R, G and B are read in step, one entry per cell in row-major order. An .xls cell
+            /// takes its fill from the workbook's palette: each RGB is found there, or set over the
+            /// highest palette slot that no coloured style uses yet. One style is kept per colour.
+            /// </summary>
             public void ColorArea(byte[] R, byte[] G, byte[] B)
             {
+                HSSFPalette palette = book.GetCustomPalette();
+                Dictionary<short, ICellStyle> ColorStyles = new Dictionary<short, ICellStyle>();
+                //existing coloured styles are reused and their palette slots are kept
+                for (int i = 0; i < book.NumCellStyles; i++)
+                {
+                    ICellStyle s = book.GetCellStyleAt(i);
+                    if (s.FillPattern == FillPattern.SolidForeground && !ColorStyles.ContainsKey(s.FillForegroundColor))
+                        ColorStyles.Add(s.FillForegroundColor, s);
+                }
+                // 0x3F is the last of the palette's 56 slots (8 to 0x3F).
+                short FreeIndex = 0x3F;
+                int Counter = 0;
 
+                for (int x = 0; x < _AreaHeight; x++)
+                {
+                    IRow r = sheet.GetRow(_StartRowNum + x);
+                    if (r == null)
+                        r = sheet.CreateRow(_StartRowNum + x);
+                    for (int y = 0; y < _AreaWidth; y++)
+                    {
+                        ICell c = r.GetCell(_StartColNum + y);
+                        if (c == null)
+                            c = r.CreateCell(_StartColNum + y);
+                        NPOI.HSSF.Util.HSSFColor color = palette.FindColor(R[Counter], G[Counter], B[Counter]);
+                        if (color == null)
+                        {
+                            while (ColorStyles.ContainsKey(FreeIndex))
+                                FreeIndex--;
+                            palette.SetColorAtIndex(FreeIndex, R[Counter], G[Counter], B[Counter]);
+                            color = palette.GetColor(FreeIndex);
+                        }
+                        Counter++;
+                        ICellStyle style;
+                        if (!ColorStyles.TryGetValue(color.Indexed, out style))
+                        {
+                            style = book.CreateCellStyle();
+                            style.CloneStyleFrom(c.CellStyle);
+                            style.FillForegroundColor = color.Indexed;
+                            style.FillPattern = FillPattern.SolidForeground;
+                            ColorStyles.Add(color.Indexed, style);
+                        }
+                        c.CellStyle = style;
+                    }
+                }
             }
 
             /// <summary>
@@ -358,7 +406,7 @@ namespace NPOI.HSSF.UserModel
                             ICell cell = sheet.GetRow(x + _StartRowNum).GetCell(y + _StartColNum, MissingCellPolicy.CREATE_NULL_AS_BLANK);
                             if (cell.CellType == CellType.Numeric && DateUtil.IsCellDateFormatted(cell) && cell.CellType != CellType.Blank)
                             {
-                                Date2DCells[x, y] = cell.DateCellValue;
+                                Date2DCells[x, y] = cell.DateCellValue.Value;
                             }
                             else
                             {
@@ -423,7 +471,7 @@ namespace NPOI.HSSF.UserModel
                                 continue;
                             case CellType.Numeric:
                                 if (DateUtil.IsCellDateFormatted(cell))
-                                    Output2DCells[x, y] = cell.DateCellValue.ToString(DateTimeFormat);
+                                    Output2DCells[x, y] = cell.DateCellValue.Value.ToString(DateTimeFormat);
                                 else
                                     Output2DCells[x, y] = cell.NumericCellValue.ToString(NumberFormat);
                                 continue;
