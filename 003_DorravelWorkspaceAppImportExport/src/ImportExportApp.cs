@@ -399,9 +399,8 @@ public class ImportExportApp : DorravelWorkspaceAppBase, IImportExportApp
             return ErrorCodes.Get().Generic().GENERIC.GetAPIResult(ex.Message);
         }
 
-        // Reached only when CreateTable returned null. This exception is outside the try, so it
-        // reaches the caller as an exception, not an APIResult.
-        throw new InvalidOperationException("Failed to create table.");
+        // Reached only when CreateTable returned null.
+        return ErrorCodes.Get().Generic().GENERIC.GetAPIResult("Failed to create table.");
     }
 
     /// <summary>
@@ -781,7 +780,7 @@ public class ImportExportApp : DorravelWorkspaceAppBase, IImportExportApp
                 catch (Exception exception)
                 {
                     Console.WriteLine($"[Error] {exception}");
-                    return ErrorCodes.Get().ImportExportApp().FILE_READ_ERROR.GetAPIResult();
+                    return ErrorCodes.Get().ImportExportApp().FILE_READ_ERROR.GetAPIResult(exception.Message);
                 }
 
                 if (sheet == null || sheet.PhysicalNumberOfRows == 0)
@@ -945,10 +944,14 @@ public class ImportExportApp : DorravelWorkspaceAppBase, IImportExportApp
                         Action = Actions.Get().Provider().Database().GetRecords,
                         Data = new GetRecordsModel()
                         {
-                            Collection = collection
+                            Collection = collection,
+                            // The same policy filters as export, so an Id outside the caller's
+                            // scope is not found and is not updated.
+                            Parameters = (context.Items["PolicyConditions"] as Dictionary<string, object?> ?? []).Select(item => new DatabaseQuerySearchItem() { Name = item.Key, Value = item.Value, Condition = AttributeCondition.EQUALS, CaseSensitive = false }).ToList()
                         }
                     };
-                    // The whole target collection is loaded just to check which Ids exist.
+                    // The target collection, within those filters, is loaded just to check which
+                    // Ids exist.
                     var collectionResult = await _componentContext.Actions.RunAction(collectionRequest);
                     var collectionRecords = collectionResult.Data as List<Dictionary<string, dynamic>> ?? new();
 
