@@ -312,6 +312,9 @@ namespace Privenex.ProcesoExcelSufijos
 
 		private void dataGridView1_RowPrePaint(object sender, System.Windows.Forms.DataGridViewRowPrePaintEventArgs e)
 		{
+			// Las filas con asignación invalida se pintan de rojo
+			var fila = dataGridView1.Rows[e.RowIndex];
+			fila.DefaultCellStyle.BackColor = ValidarCampo((CampoSufijo) fila.DataBoundItem) ? colorFilaNormal : Color.Red;
 		}
 
 		private void dataGridView1_CellFormatting(object sender, System.Windows.Forms.DataGridViewCellFormattingEventArgs e)
@@ -343,7 +346,7 @@ namespace Privenex.ProcesoExcelSufijos
 				try
 				{
 					// Any extension other than ".xlsx" is written in the older .xls format.
-					FormatoExcel formatoExcel = Path.GetExtension(this.saveFileDialog1.FileName) == ".xlsx" ? FormatoExcel.xlsx : FormatoExcel.xls;
+					FormatoExcel formatoExcel = Path.GetExtension(this.saveFileDialog1.FileName) == ".xlsx" ? FormatoExcel.Xlsx : FormatoExcel.Xls;
 					LibroReporteExcel libroReporte = new LibroReporteExcel(formatoExcel);
 					var reporte = libroReporte.AgregarReporte(this.ncmModel.Sufijos.OrderBy(s => s.SUFIJO).ToList(), "Hoja 1", $"Sufijos de posición {this.ncmModel.Ncm}", true);
 					reporte.AgregarColumna("Codigo", "SUFIJO");
