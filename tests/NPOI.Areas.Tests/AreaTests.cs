@@ -42,6 +42,7 @@ namespace NPOI.Areas.Tests
         [InlineData(false)]
         public void WritesAndReadsTheArea(bool xls)
         {
+            System.Globalization.CultureInfo.CurrentCulture = System.Globalization.CultureInfo.InvariantCulture;
             var b = NewBook(xls);
             Area(b, 3, 1, 1, 1).WriteStringArray(new[,] { { "a", "b", "c" } });
             Area(b, 3, 1, 2, 1).WriteDoubleArray(new[,] { { 1.5, -2, 1e6 } });
