@@ -19,6 +19,12 @@ public class ImportExportAppTests
     private readonly HttpContextAccessor _accessor = new() { HttpContext = WorkspaceHost.CreateRequest(WorkspaceHost.UserId) };
     private readonly ImportExportAppActions _actions = new AppActions().ImportExport();
 
+    public ImportExportAppTests()
+    {
+        // Number cells are read and written in the current culture.
+        System.Globalization.CultureInfo.CurrentCulture = System.Globalization.CultureInfo.InvariantCulture;
+    }
+
     private async Task<APIResult> Run(string action, object data, IFormFile? file = null, Dictionary<string, object?>? policyConditions = null)
     {
         _accessor.HttpContext!.Items["PolicyConditions"] = policyConditions;
