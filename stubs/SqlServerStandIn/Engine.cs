@@ -73,11 +73,11 @@ sealed class Engine : IDisposable
         lock (FileLock)
         {
             bool fresh = !File.Exists(path);
-            var c = new SqliteConnection($"Data Source={path};Pooling=False;Default Timeout=30");
+            var c = new SqliteConnection($"Data Source={path};Pooling=False;Default Timeout=20");
             c.Open();
             using (var cmd = c.CreateCommand())
             {
-                cmd.CommandText = "PRAGMA journal_mode=WAL; PRAGMA busy_timeout=30000;";
+                cmd.CommandText = "PRAGMA journal_mode=WAL; PRAGMA busy_timeout=20000;";
                 cmd.ExecuteNonQuery();
             }
             if (!fresh) return c;
