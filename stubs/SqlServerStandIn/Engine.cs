@@ -3,7 +3,8 @@
 // sends: IF [NOT] EXISTS (...) BEGIN ... END [ELSE BEGIN ... END], BEGIN ... END blocks, USE [db],
 // SET NOCOUNT, CREATE PROCEDURE (kept in the table standin_procedures, run when called by RPC),
 // [db].[dbo]. and [dbo]. prefixes (another database is attached), INSERT without INTO, GETDATE(),
-// N'...' literals, and + between operands of a chain holding a string literal (-> ||).
+// N'...' literals, text columns of CREATE TABLE made COLLATE NOCASE, and + between the operands
+// of a chain that holds a string literal (-> ||).
 using System.Text;
 using System.Text.RegularExpressions;
 using Microsoft.Data.Sqlite;
@@ -236,11 +237,21 @@ sealed class Engine : IDisposable
     {
         var concat = Concatenations(t, a, b);
         var sb = new StringBuilder();
+        int s = Sig(t, a, b);
+        bool createTable = s < b && Up(t[s]) == "CREATE" && Up(t[Sig(t, s + 1, b)]) == "TABLE";
         for (int i = a; i < b; i++)
         {
             var x = t[i];
             string u = Up(x);
-            if ((x.K is 'w' or 'i') && i + 3 < b && t[i + 1].T == "." && IsDbo(t[i + 2]) && t[i + 3].T == ".")
+            if (createTable && u is "CHAR" or "VARCHAR" or "NCHAR" or "NVARCHAR" or "TEXT" or "NTEXT")
+            {
+                // Text columns compare without regard to case, like the server's default collation.
+                int e = i + 1;
+                if (e < b && t[e].T == "(") while (e < b && t[e++].T != ")") { }
+                sb.Append(string.Concat(t.Skip(i).Take(e - i).Select(y => y.T))).Append(" COLLATE NOCASE");
+                i = e - 1;
+            }
+            else if ((x.K is 'w' or 'i') && i + 3 < b && t[i + 1].T == "." && IsDbo(t[i + 2]) && t[i + 3].T == ".")
             {
                 // [db].[dbo].table: the current database, or another one attached under its name
                 string name = Name(x);
