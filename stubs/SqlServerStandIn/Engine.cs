@@ -102,9 +102,10 @@ sealed class Engine : IDisposable
 
     void Attach(string name)
     {
-        if (!attached.Add(name)) return;
+        if (attached.Contains(name)) return;
         OpenFile(name).Dispose(); // creates and initialises it when new
         Run($"ATTACH DATABASE @path AS [{name}]", new() { ["@path"] = PathOf(name) });
+        attached.Add(name);
     }
 
     object Run(string sql, Dictionary<string, object> prms = null)
