@@ -47,9 +47,18 @@ namespace Privenex.ProcesoExcelSufijos.Tests
 					new SqlCommand(lote, cn).ExecuteNonQuery();
 			}
 			programa.GetField("ConnectionString", Todo).SetValue(null, cs);
-			// ShowDialogInvoke pregunta a MainForm si hace falta Invoke
-			programa.GetProperty("MainForm", Todo).SetValue(null, new Form());
+			FormPrincipal();
 			return cs;
+		}
+
+		/// <summary>
+		/// ShowDialogInvoke muestra los dialogos en el hilo de MainForm: el de la prueba
+		/// </summary>
+		public static void FormPrincipal()
+		{
+			var form = new Form();
+			var handle = form.Handle;
+			programa.GetProperty("MainForm", Todo).SetValue(null, form);
 		}
 
 		public static T Crear<T>(params object[] args) =>
@@ -85,7 +94,7 @@ namespace Privenex.ProcesoExcelSufijos.Tests
 		/// <summary>
 		/// Corre accion mientras un timer hace, en orden, cada paso sobre el dialogo que queda arriba,
 		/// cuando su titulo empieza con el del paso (y no es el del paso anterior). Falla si algún paso no se hizo; a los 20 segundos
-		/// cancela los dialogos abiertos para no dejar ninguno esperando.
+		/// cancela los dialogos abiertos para no dejar ninguno esperando. Un paso cuyo titulo empieza con "?" puede no hacerse.
 		/// </summary>
 		public static void Conducir(Action accion, params (string titulo, Action<Form> paso)[] pasos)
 		{
@@ -102,7 +111,7 @@ namespace Privenex.ProcesoExcelSufijos.Tests
 						return;
 					if (DateTime.Now - inicio > TimeSpan.FromSeconds(20))
 						arriba.DialogResult = DialogResult.Cancel;
-					else if (pendientes.Count > 0 && arriba != ultimo && arriba.Text.StartsWith(pendientes.Peek().titulo))
+					else if (pendientes.Count > 0 && arriba != ultimo && arriba.Text.StartsWith(pendientes.Peek().titulo.TrimStart('?')))
 					{
 						ultimo = arriba;
 						var paso = pendientes.Dequeue().paso;
@@ -118,7 +127,7 @@ namespace Privenex.ProcesoExcelSufijos.Tests
 			}
 			if (error != null)
 				throw new Exception("Fallo un paso", error);
-			Assert.Empty(pendientes.Select(p => p.titulo));
+			Assert.Empty(pendientes.Select(p => p.titulo).Where(t => !t.StartsWith("?")));
 		}
 	}
 }
