@@ -11,6 +11,7 @@ namespace Privenex.ControlesPersonalisados
     {
         private readonly Label labelMensaje;
         private readonly ProgressBar progressBar;
+        private readonly Timer timerCerrar = new Timer { Interval = 100 };
         private volatile bool cerrar;
 
         public ProgressDialog(string mensaje, FormStartPosition posicion)
@@ -25,6 +26,7 @@ namespace Privenex.ControlesPersonalisados
             ShowInTaskbar = false;
             StartPosition = posicion;
             Text = mensaje;
+            timerCerrar.Tick += (s, e) => { if (cerrar) Close(); };
         }
 
         public void SetIndeterminado(bool indeterminado) =>
@@ -37,20 +39,21 @@ namespace Privenex.ControlesPersonalisados
         public void ActualizarProgressBar(int valor) => EnHiloDelDialogo(() => progressBar.Value = Math.Min(valor, progressBar.Maximum));
 
         /// <summary>
-        /// Cierra el dialogo. Si todavia no se mostro, se cierra apenas se muestre.
+        /// Cierra el dialogo desde cualquier hilo: el timer del dialogo lo cierra apenas se muestre, o
+        /// apenas se cierre otro dialogo modal abierto encima.
         /// </summary>
-        public void Cerrar()
-        {
-            cerrar = true;
-            if (IsHandleCreated)
-                BeginInvoke(new Action(Close));
-        }
+        public void Cerrar() => cerrar = true;
 
         protected override void OnShown(EventArgs e)
         {
             base.OnShown(e);
-            if (cerrar)
-                Close();
+            timerCerrar.Start();
+        }
+
+        protected override void OnFormClosed(FormClosedEventArgs e)
+        {
+            timerCerrar.Stop();
+            base.OnFormClosed(e);
         }
 
         private void EnHiloDelDialogo(Action accion)
