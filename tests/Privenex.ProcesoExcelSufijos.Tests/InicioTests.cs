@@ -82,11 +82,11 @@ namespace Privenex.ProcesoExcelSufijos.Tests
 
         [Theory]
         [InlineData("99.0", "Actualizacion disponible")]
-        [InlineData("1.0", null)]
+        [InlineData("la misma", null)]
         [InlineData(null, "Hubo un error al consultar la actualizacion")]
         public void AlCargarBuscaActualizaciones(string versionPublicada, string dialogoEsperado)
         {
-            EscribirActualizacion(versionPublicada);
+            EscribirActualizacion(versionPublicada == "la misma" ? Program.VersionAplicacion.ToString() : versionPublicada);
             var dialogos = CorrerCerrandoDialogos(() => Application.Run(new Form1()));
 
             if (dialogoEsperado == null)
