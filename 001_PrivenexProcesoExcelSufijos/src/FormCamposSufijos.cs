@@ -97,8 +97,7 @@ namespace Privenex.ProcesoExcelSufijos
 						// Deleting any suffix of a composition resets every suffix sharing its
 						// first two characters, so no group is left partly composed. The list is
 						// copied with ToList because Replace changes bindingList while it is being
-						// walked. Each reset row takes the selected row's Descripcion, not its
-						// own.
+						// walked. Each reset row keeps its own Descripcion.
 						foreach (var c in bindingList.Where(c => c.Sufijo.Substring(0, 2) == campo.Sufijo.Substring(0, 2)).ToList())
 						{
 							var nuevoCampo = new CampoSufijo
@@ -108,7 +107,7 @@ namespace Privenex.ProcesoExcelSufijos
 								EsComposicion = false,
 								PorDefecto = false,
 								Columna = null,
-								Descripcion = campo.Descripcion,
+								Descripcion = c.Descripcion,
 								ValoresVerdaderos = null,
 								AliasComposicion = null,
 								MatcheoValoresVerdaderos = null

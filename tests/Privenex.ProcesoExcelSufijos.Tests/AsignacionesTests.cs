@@ -87,6 +87,24 @@ namespace Privenex.ProcesoExcelSufijos.Tests
 			Assert.True(otro.Modificado);
 			Assert.False(sinBA.Modificado);
 			Assert.Empty(sinBA.CamposSufijos);
+
+			// Supr sobre un sufijo de la composición la borra en todo el grupo; cada fila guarda su descripción
+			using (var formNcms = FormNcms(r.nuevoNcm))
+			{
+				AyudaSufijos.Conducir(() => FormCamposSufijos.Mostrar(formNcms, r.nuevoNcm),
+					("Asignación de sufijos", f =>
+					{
+						var grilla = AyudaSufijos.Campo<DataGridView>(f, "dataGridView1");
+						var fila = grilla.Rows.Cast<DataGridViewRow>().First(g => ((CampoSufijo)g.DataBoundItem).Sufijo == "BA01");
+						grilla.CurrentCell = fila.Cells[0];
+						fila.Selected = true;
+						AyudaSufijos.Llamar(f, "ProcessCmdKey", new Message(), Keys.Delete);
+						Assert.Equal(new[] { "BA00 NINGUNO False ", "BA01 ALGODON False ", "BA02 POLIESTER False ", "BA03 LINO False " },
+							grilla.Rows.Cast<DataGridViewRow>().Select(g => (CampoSufijo)g.DataBoundItem).Where(c => c.Sufijo.StartsWith("BA"))
+								.Select(c => $"{c.Sufijo} {c.Descripcion} {c.EsComposicion} {c.Columna}"));
+						f.DialogResult = DialogResult.Cancel;
+					}));
+			}
 		}
 
 		[Theory]
