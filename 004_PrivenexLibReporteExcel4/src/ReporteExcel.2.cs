@@ -113,9 +113,7 @@ namespace Privenex.LibReporteExcel4
                         var getterExpr = Expression.Lambda<Func<T, object>>(
                             Expression.Convert(expr, typeof(object)),
                             parameter);
-                        // Dictionary.Add throws on a repeated property path; the wrapper reports
-                        // which one.
-                        _metodos.Add(Columnas[i].Propiedad, getterExpr.Compile());
+                        _metodos[Columnas[i].Propiedad] = getterExpr.Compile();
                     }
                 }
                 catch(Exception ex)

@@ -44,7 +44,8 @@ namespace Privenex.LibReporteExcel4.Tests
             return hoja.GetRow(fila).GetCell(columna);
         }
 
-        // C1: titulo en la fila 0, encabezados, datos con la ruta anidada y el pie tras una fila vacia.
+        // C1: titulo en la fila 0, encabezados, datos con la ruta anidada y el pie tras una fila vacia;
+        // una propiedad puede ir en dos columnas con distinto formato.
         [Theory]
         [InlineData(FormatoExcel.Xlsx, "Ventas")]
         [InlineData(FormatoExcel.Xls, "")]
@@ -56,16 +57,19 @@ namespace Privenex.LibReporteExcel4.Tests
             reporte.AgregarColumna("Importe", "Importe", "#,##0.00");
             reporte.AgregarFormateador(new FormateadorBool("Sí", "No"));
             reporte.AgregarColumna("Pagada");
+            reporte.AgregarColumna("Entero", "Importe", "0");
             reporte.SetPie("Total", 13.5m);
 
             var hoja = Hoja(libro.GenerarExcel());
             int f = titulo == "" ? 0 : 1;
             if (f == 1)
                 Assert.Equal("Ventas", Celda(hoja, 0, 0).StringCellValue);
-            Assert.Equal(new[] { "Cliente", "Importe", "Pagada" }, new[] { Celda(hoja, f, 0).StringCellValue, Celda(hoja, f, 1).StringCellValue, Celda(hoja, f, 2).StringCellValue });
+            Assert.Equal(new[] { "Cliente", "Importe", "Pagada", "Entero" }, new[] { Celda(hoja, f, 0).StringCellValue, Celda(hoja, f, 1).StringCellValue, Celda(hoja, f, 2).StringCellValue, Celda(hoja, f, 3).StringCellValue });
             Assert.Equal("Luis", Celda(hoja, f + 2, 0).StringCellValue);
             Assert.Equal(3, Celda(hoja, f + 2, 1).NumericCellValue);
             Assert.Equal("#,##0.00", Celda(hoja, f + 2, 1).CellStyle.GetDataFormatString());
+            Assert.Equal(10.5, Celda(hoja, f + 1, 3).NumericCellValue);
+            Assert.Equal("0", Celda(hoja, f + 1, 3).CellStyle.GetDataFormatString());
             Assert.Equal("Sí", Celda(hoja, f + 1, 2).StringCellValue);
             Assert.Null(hoja.GetRow(f + 3));
             Assert.Equal("Total", Celda(hoja, f + 4, 0).StringCellValue);
