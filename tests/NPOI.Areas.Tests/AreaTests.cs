@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using NPOI.HSSF.UserModel;
 using NPOI.SS.UserModel;
 using NPOI.XSSF.UserModel;
@@ -36,7 +37,8 @@ namespace NPOI.Areas.Tests
         static ICell CellAt(IWorkbook b, int r, int c) => b.GetSheetAt(0).GetRow(r).GetCell(c);
 
         // D1 (.xls) and D2 (.xlsx): 3 wide x 5 high from B2: text, numbers, dates and a blank,
-        // formulas and a missing cell, then a missing row.
+        // formulas and a missing cell, then a missing row. Each date cell keeps its own style (bold,
+        // italic) under the date format.
         [Theory]
         [InlineData(true)]
         [InlineData(false)]
@@ -46,6 +48,16 @@ namespace NPOI.Areas.Tests
             var b = NewBook(xls);
             Area(b, 3, 1, 1, 1).WriteStringArray(new[,] { { "a", "b", "c" } });
             Area(b, 3, 1, 2, 1).WriteDoubleArray(new[,] { { 1.5, -2, 1e6 } });
+            var dateRow = b.GetSheetAt(0).CreateRow(3);
+            foreach (var bold in new[] { true, false })
+            {
+                IFont font = b.CreateFont();
+                font.IsBold = bold;
+                font.IsItalic = !bold;
+                ICellStyle style = b.CreateCellStyle();
+                style.SetFont(font);
+                dateRow.CreateCell(bold ? 1 : 2).CellStyle = style;
+            }
             Area(b, 2, 1, 3, 1).WriteDateArray(new[,] { { D1, D2 } }, 14);
             CellAt(b, 3, 1).Row.CreateCell(3);
             var row = b.GetSheetAt(0).CreateRow(4);
@@ -54,6 +66,8 @@ namespace NPOI.Areas.Tests
             b.GetCreationHelper().CreateFormulaEvaluator().EvaluateAll();
             b = Reload(b);
             var area = Area(b, 3, 5, 1, 1);
+            Assert.Equal(new[] { "True False 14", "False True 14" }, new[] { 1, 2 }.Select(c => CellAt(b, 3, c).CellStyle)
+                .Select(st => $"{st.GetFont(b).IsBold} {st.GetFont(b).IsItalic} {st.DataFormat}"));
             double n = double.NaN, s1 = DateUtil.GetExcelDate(D1), s2 = DateUtil.GetExcelDate(D2);
 
             Assert.Equal(new[,] { { n, n, n }, { 1.5, -2, 1e6 }, { s1, s2, n }, { 3, n, n }, { n, n, n } }, area.ReadDoubleArea(true, true));

@@ -100,12 +100,11 @@ namespace NPOI.HSSF.UserModel
                         if (!Styles.Contains(trackstyle))
                         {
                             Styles.Add(trackstyle);
+                            style = book.CreateCellStyle();
                             style.CloneStyleFrom(trackstyle);
                             style.DataFormat = DateFormat;
                             Styles.Add(style);
                         }
-                        // Every cell is given the single style object created above, even after it
-                        // has been re-cloned from a later source style.
                         c.CellStyle = style;
                         
                     }
