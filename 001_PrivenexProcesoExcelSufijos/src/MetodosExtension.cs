@@ -33,14 +33,6 @@ namespace Privenex.ProcesoExcelSufijos
             else
                 return form.ShowDialog();
         }
-        /// <summary>
-        /// Reemplaza el elemento viejo por el nuevo en la misma posicion de la lista
-        /// </summary>
-        public static void Replace<T>(this System.ComponentModel.BindingList<T> lista, T viejo, T nuevo)
-        {
-            lista[lista.IndexOf(viejo)] = nuevo;
-        }
-
         private static void Form_Shown(object sender, EventArgs e)
         {
             SetForegroundWindow(((Form)sender).Handle);
