@@ -94,10 +94,7 @@ namespace Privenex.ProcesoExcelSufijos.Tests
 				AyudaSufijos.Conducir(() => FormCamposSufijos.Mostrar(formNcms, r.nuevoNcm),
 					("Asignación de sufijos", f =>
 					{
-						var grilla = AyudaSufijos.Campo<DataGridView>(f, "dataGridView1");
-						var fila = grilla.Rows.Cast<DataGridViewRow>().First(g => ((CampoSufijo)g.DataBoundItem).Sufijo == "BA01");
-						grilla.CurrentCell = fila.Cells[0];
-						fila.Selected = true;
+						var grilla = AyudaSufijos.Seleccionar<CampoSufijo>(f, c => c.Sufijo == "BA01");
 						AyudaSufijos.Llamar(f, "ProcessCmdKey", new Message(), Keys.Delete);
 						Assert.Equal(new[] { "BA00 NINGUNO False ", "BA01 ALGODON False ", "BA02 POLIESTER False ", "BA03 LINO False " },
 							grilla.Rows.Cast<DataGridViewRow>().Select(g => (CampoSufijo)g.DataBoundItem).Where(c => c.Sufijo.StartsWith("BA"))

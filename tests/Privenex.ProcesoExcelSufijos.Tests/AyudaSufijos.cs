@@ -82,13 +82,19 @@ namespace Privenex.ProcesoExcelSufijos.Tests
 		/// <summary>
 		/// Selecciona la fila de la grilla (de nombre dataGridView1) cuyo objeto cumple la condición y hace doble click
 		/// </summary>
-		public static void DobleClick<T>(Form f, Func<T, bool> condicion)
+		public static void DobleClick<T>(Form f, Func<T, bool> condicion) =>
+			Llamar(f, "dataGridView1_DoubleClick", Seleccionar(f, condicion), EventArgs.Empty);
+
+		/// <summary>
+		/// Selecciona en dataGridView1 la fila cuyo elemento cumple la condicion y devuelve la grilla
+		/// </summary>
+		public static DataGridView Seleccionar<T>(Form f, Func<T, bool> condicion)
 		{
 			var grilla = Campo<DataGridView>(f, "dataGridView1");
 			var fila = grilla.Rows.Cast<DataGridViewRow>().First(r => condicion((T)r.DataBoundItem));
 			grilla.CurrentCell = fila.Cells[0];
 			fila.Selected = true;
-			Llamar(f, "dataGridView1_DoubleClick", grilla, EventArgs.Empty);
+			return grilla;
 		}
 
 		/// <summary>
