@@ -167,7 +167,8 @@ public class ImportExportApp : DorravelWorkspaceAppBase, IImportExportApp
                     }
                 };
                 var result = await _componentContext.Actions.RunAction(request);
-                // A failed record fetch is not reported; the export continues with no data rows.
+                if (!result.Success)
+                    throw new InvalidOperationException(result.Message);
                 fetchedRecords = result.Data as List<Dictionary<string, object>> ?? [];
             }
 
@@ -197,40 +198,35 @@ public class ImportExportApp : DorravelWorkspaceAppBase, IImportExportApp
                     // The collection information lookup gives the same result for every field and
                     // record.
                     Dictionary<string, dynamic>? collectionInfoItem = collectionInformation!.FirstOrDefault(x => x["Collection"].ToString() == collection);
-                    // Lookup replacement happens only inside this branch. For a collection whose
-                    // information record has no ExcludeAttributesInGet entry, every stored value
-                    // is exported unchanged.
+                    // Attributes listed in the information record's ExcludeAttributesInGet entry
+                    // are left out; lookup replacement applies whether or not that entry exists.
                     if (collectionInfoItem != null && collectionInfoItem.ContainsKey("ExcludeAttributesInGet"))
                     {
                         var excludedAttributes = collectionInfoItem["ExcludeAttributesInGet"];
                         if (excludedAttributes != null && excludedAttributes.Contains(item.Key)) continue;
+                    }
 
-                        if (lookupAttributesSettingsDictionary.ContainsKey(item.Key))
+                    if (lookupAttributesSettingsDictionary.ContainsKey(item.Key))
+                    {
+                        var lookupSettings = lookupAttributesSettingsDictionary[item.Key];
+                        var foreignCollection = lookupSettings["ForeignCollection"];
+                        var foreignName = lookupSettings["ForeignName"];
+                        var lookupAttribute = lookupSettings["LookupAttribute"];
+
+                        // The foreign record is found by its ForeignName value equal to the
+                        // stored value, and the cell receives its LookupAttribute value.
+                        // Example: with ForeignName "Id" and LookupAttribute "Name", a stored
+                        // Guid is exported as that record's name. Unmatched values are
+                        // exported as stored.
+                        if (lookupCollectionData.ContainsKey(foreignCollection) && lookupAttribute != null)
                         {
-                            var lookupSettings = lookupAttributesSettingsDictionary[item.Key];
-                            var foreignCollection = lookupSettings["ForeignCollection"];
-                            var foreignName = lookupSettings["ForeignName"];
-                            var lookupAttribute = lookupSettings["LookupAttribute"];
+                            var lookupRecord = lookupCollectionData[foreignCollection]
+                                .FirstOrDefault(x => x.ContainsKey(lookupAttribute) &&
+                                                   x[foreignName]?.ToString() == item.Value?.ToString());
 
-                            // The foreign record is found by its ForeignName value equal to the
-                            // stored value, and the cell receives its LookupAttribute value.
-                            // Example: with ForeignName "Id" and LookupAttribute "Name", a stored
-                            // Guid is exported as that record's name. Unmatched values are
-                            // exported as stored.
-                            if (lookupCollectionData.ContainsKey(foreignCollection) && lookupAttribute != null)
+                            if (lookupRecord != null)
                             {
-                                var lookupRecord = lookupCollectionData[foreignCollection]
-                                    .FirstOrDefault(x => x.ContainsKey(lookupAttribute) &&
-                                                       x[foreignName]?.ToString() == item.Value?.ToString());
-
-                                if (lookupRecord != null)
-                                {
-                                    recordTemp[item.Key] = lookupRecord[lookupAttribute];
-                                }
-                                else
-                                {
-                                    recordTemp[item.Key] = item.Value;
-                                }
+                                recordTemp[item.Key] = lookupRecord[lookupAttribute];
                             }
                             else
                             {
@@ -299,8 +295,10 @@ public class ImportExportApp : DorravelWorkspaceAppBase, IImportExportApp
                 cTTable.@ref = tableRange.FormatAsString();
                 // The id is fixed at 1 because the workbook holds this one table.
                 cTTable.id = 1;
-                cTTable.name = collectionLabel;
-                cTTable.displayName = collectionLabel;
+                // A table name holds only letters, digits, underscores and periods and does not
+                // start with a digit, so every other character becomes "_".
+                cTTable.name = System.Text.RegularExpressions.Regex.Replace(collectionLabel, @"^(?=\d)|[^\w.]", "_");
+                cTTable.displayName = cTTable.name;
                 cTTable.tableStyleInfo = new CT_TableStyleInfo
                 {
                     name = "TableStyleMedium2",
@@ -655,7 +653,7 @@ public class ImportExportApp : DorravelWorkspaceAppBase, IImportExportApp
         }
         else if (dataType == AttributeDataType.BooleanArray)
         {
-            return value == null ? "" : "[" + string.Join(",", (value as bool[])!) + "]";
+            return value == null ? "" : "[" + string.Join(",", (value as bool[])!.Select(b => b ? "true" : "false")) + "]";
         }
         else if (dataType == AttributeDataType.StringArray)
         {

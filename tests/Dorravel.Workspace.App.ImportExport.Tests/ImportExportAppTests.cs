@@ -89,6 +89,26 @@ public class ImportExportAppTests
     }
 
     [Fact]
+    public async Task E2_export_without_an_exclusion_entry_replaces_lookups_names_the_table_and_imports_back()
+    {
+        _context.AddCollection("Shipments", new() { ["Label"] = "Open shipments", ["I18n"] = null },
+            new AttributeInfo { Name = "Id", Datatype = AttributeDataType.UniqueIdentifier },
+            new AttributeInfo { Name = "CustomerId", Datatype = AttributeDataType.UniqueIdentifier, IsForeignKey = true, ForeignCollection = "Customers", ForeignName = "Id" },
+            new AttributeInfo { Name = "Checks", Datatype = AttributeDataType.BooleanArray });
+        _context.Records["Shipments"].Add(new() { ["Id"] = Guid.NewGuid(), ["CustomerId"] = WorkspaceHost.Acme, ["Checks"] = new[] { true, false } });
+
+        var export = await Run(_actions.ExportExcel, new { Collection = "Shipments", RecordsInculded = true });
+        var sheet = Workbook(export).Sheet;
+        Assert.Equal(["ACME", "[true,false]"], Cells(sheet, 2).Skip(1));
+        Assert.Equal("Open_shipments", ((XSSFSheet)sheet).GetTables()[0].Name);
+
+        var bytes = Convert.FromBase64String(JsonSerializer.SerializeToElement(export.Data).GetProperty("Base64").GetString()!);
+        var import = await Run(_actions.ImportExcel, new { Collection = "Shipments" }, new FormFile(new MemoryStream(bytes), 0, bytes.Length, "file", "shipments.xlsx"));
+        Assert.Equal("RECORDS_IMPORTED_SUCCESSFULLY", import.SuccessCode);
+        Assert.Equal(new[] { true, false }, _context.Records["Shipments"].Single()["Checks"]);
+    }
+
+    [Fact]
     public async Task E3_template_has_the_headers_and_no_records()
     {
         var result = await Run(_actions.GetTemplate, new { Collection = "Orders", RecordsInculded = true });
