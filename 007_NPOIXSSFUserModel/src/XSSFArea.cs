@@ -198,6 +198,12 @@ namespace NPOI.XSSF.UserModel
             {
                 for (int c = 0; c < _AreaWidth; c++)
                 {
+                    // An absent row reads as empty text, as in ReadStringArea.
+                    if (sheet.GetRow(r + _StartRowNum) == null)
+                    {
+                        ret[r, c] = "";
+                        continue;
+                    }
                     ICell cell = sheet.GetRow(r + _StartRowNum).GetCell(c + _StartColNum, MissingCellPolicy.CREATE_NULL_AS_BLANK);
 
                     switch (cell.CellType)
@@ -401,7 +407,8 @@ namespace NPOI.XSSF.UserModel
 
                     // A date-formatted clone is created the first time each existing style is met.
                     // Both the original and the clone go into the list, so a cell already carrying
-                    // one of these clones makes no further copy.
+                    // one of these clones makes no further copy, and a style met again takes the
+                    // clone listed right after it.
                     if (!ColorStyles.Contains(CellStyle))
                     {
                         ColorStyles.Add(CellStyle);
@@ -409,6 +416,11 @@ namespace NPOI.XSSF.UserModel
                         NewStyle.CloneStyleFrom(CellStyle);
                         NewStyle.DataFormat = (short)DateFormat;
                         ColorStyles.Add(NewStyle);
+                    }
+                    else
+                    {
+                        int Pos = ColorStyles.IndexOf(CellStyle);
+                        NewStyle = ColorStyles[Pos % 2 == 0 ? Pos + 1 : Pos];
                     }
                     XLCell.CellStyle = NewStyle;
                 }

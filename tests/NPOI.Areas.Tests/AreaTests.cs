@@ -38,7 +38,8 @@ namespace NPOI.Areas.Tests
 
         // D1 (.xls) and D2 (.xlsx): 3 wide x 5 high from B2: text, numbers, dates and a blank,
         // formulas and a missing cell, then a missing row. Each date cell keeps its own style (bold,
-        // italic) under the date format.
+        // italic, and on row 7 bold again after italic) under the date format. Reading past the
+        // missing row leaves the area's height as it was.
         [Theory]
         [InlineData(true)]
         [InlineData(false)]
@@ -49,6 +50,7 @@ namespace NPOI.Areas.Tests
             Area(b, 3, 1, 1, 1).WriteStringArray(new[,] { { "a", "b", "c" } });
             Area(b, 3, 1, 2, 1).WriteDoubleArray(new[,] { { 1.5, -2, 1e6 } });
             var dateRow = b.GetSheetAt(0).CreateRow(3);
+            var boldAgainRow = b.GetSheetAt(0).CreateRow(6);
             foreach (var bold in new[] { true, false })
             {
                 IFont font = b.CreateFont();
@@ -57,8 +59,11 @@ namespace NPOI.Areas.Tests
                 ICellStyle style = b.CreateCellStyle();
                 style.SetFont(font);
                 dateRow.CreateCell(bold ? 1 : 2).CellStyle = style;
+                foreach (var c in bold ? new[] { 1, 3 } : new[] { 2 })
+                    boldAgainRow.CreateCell(c).CellStyle = style;
             }
             Area(b, 2, 1, 3, 1).WriteDateArray(new[,] { { D1, D2 } }, 14);
+            Area(b, 3, 1, 6, 1).WriteDateArray(new[,] { { D1, D2, D1 } }, 14);
             CellAt(b, 3, 1).Row.CreateCell(3);
             var row = b.GetSheetAt(0).CreateRow(4);
             row.CreateCell(1).SetCellFormula("B3*2");
@@ -67,6 +72,8 @@ namespace NPOI.Areas.Tests
             b = Reload(b);
             var area = Area(b, 3, 5, 1, 1);
             Assert.Equal(new[] { "True False 14", "False True 14" }, new[] { 1, 2 }.Select(c => CellAt(b, 3, c).CellStyle)
+                .Select(st => $"{st.GetFont(b).IsBold} {st.GetFont(b).IsItalic} {st.DataFormat}"));
+            Assert.Equal(new[] { "True False 14", "False True 14", "True False 14" }, new[] { 1, 2, 3 }.Select(c => CellAt(b, 6, c).CellStyle)
                 .Select(st => $"{st.GetFont(b).IsBold} {st.GetFont(b).IsItalic} {st.DataFormat}"));
             double n = double.NaN, s1 = DateUtil.GetExcelDate(D1), s2 = DateUtil.GetExcelDate(D2);
 
@@ -77,6 +84,9 @@ namespace NPOI.Areas.Tests
             Assert.Equal(new[] { "B3*2", "\"x\"&\"y\"" }, new[] { area.ReadStringArea(false)[3, 0], area.ReadStringArea(false)[3, 1] });
             Assert.Equal(new[,] { { "a", "b", "c" }, { "1.50", "-2.00", "1000000.00" }, { "2024-03-01 12:00", "1999-12-31 00:00", "0" }, { "B3*2", "\"x\"&\"y\"", "0" } },
                 Area(b, 3, 4, 1, 1).ReadAnything("yyyy-MM-dd HH:mm", "0.00"));
+            var tall = Area(b, 3, 9, 1, 1);
+            Assert.Equal(new[] { "", "", "" }, tall.ReadAnything("yyyy-MM-dd HH:mm", "0.00").Cast<string>().Skip(12).Take(3));
+            Assert.Equal(9, tall.ReadStringArea(true).GetLength(0));
         }
 
         // Each distinct style gets its own bordered copy: a date cell keeps its format, a bold cell
@@ -107,8 +117,8 @@ namespace NPOI.Areas.Tests
             Assert.False(CellAt(b, 0, 2).CellStyle.GetFont(b).IsBold);
         }
 
-        // A palette colour, two new colours (one repeated) and, in a second call, a third new
-        // colour that must not take the slots of the first call's colours.
+        // A palette colour, two new colours (one repeated, which shares one style) and, in a second
+        // call, a third new colour that must not take the slots of the first call's colours.
         [Theory]
         [InlineData(true)]
         [InlineData(false)]
@@ -131,6 +141,7 @@ namespace NPOI.Areas.Tests
             Assert.Equal(new byte[] { 255, 0, 0 }, fill(0, 1));
             Assert.Equal(new byte[] { 10, 20, 30 }, fill(1, 0));
             Assert.Equal(new byte[] { 1, 2, 3 }, fill(1, 1));
+            Assert.Equal(CellAt(b, 0, 0).CellStyle.Index, CellAt(b, 1, 1).CellStyle.Index);
             Assert.Equal(new byte[] { 40, 50, 60 }, fill(2, 0));
             Assert.Equal(14, CellAt(b, 0, 0).CellStyle.DataFormat);
         }

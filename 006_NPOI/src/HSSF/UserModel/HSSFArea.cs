@@ -95,8 +95,9 @@ namespace NPOI.HSSF.UserModel
                         c.SetCellValue(Date2DCells[x, y]);
                         c.SetCellType(CellType.Numeric);
                         trackstyle = c.CellStyle;
-                        // Styles holds both source styles and the cloned date style, so a cell
-                        // already carrying that style is not re-cloned.
+                        // Styles holds each source style followed by its cloned date style, so a
+                        // cell already carrying a clone is not re-cloned, and a source style met
+                        // again takes its own clone.
                         if (!Styles.Contains(trackstyle))
                         {
                             Styles.Add(trackstyle);
@@ -104,6 +105,11 @@ namespace NPOI.HSSF.UserModel
                             style.CloneStyleFrom(trackstyle);
                             style.DataFormat = DateFormat;
                             Styles.Add(style);
+                        }
+                        else
+                        {
+                            int Pos = Styles.IndexOf(trackstyle);
+                            style = Styles[Pos % 2 == 0 ? Pos + 1 : Pos];
                         }
                         c.CellStyle = style;
                         
@@ -433,18 +439,19 @@ namespace NPOI.HSSF.UserModel
             public string[,] ReadAnything(string DateTimeFormat, string NumberFormat)
             {
 
-                // This permanently shrinks _AreaHeight, and so AreaHeight, to the sheet's used
-                // rows for all later calls. With LastRowNum 4 and height 10, the height becomes 5.
-                if (sheet.LastRowNum+1 < this._AreaHeight)
-                    this._AreaHeight = sheet.LastRowNum + 1;
+                // Only the sheet's used rows are read, while the area keeps its height. With
+                // LastRowNum 4 and height 10, 5 rows are read.
+                int ReadHeight = this._AreaHeight;
+                if (sheet.LastRowNum+1 < ReadHeight)
+                    ReadHeight = sheet.LastRowNum + 1;
 
-                string[,] Output2DCells = new string[_AreaHeight,_AreaWidth];
+                string[,] Output2DCells = new string[ReadHeight,_AreaWidth];
                 /**
                  * This internal method reads and returns a string array based on any cell
                  * type. If it's a blank type numeric cell, it will attempt to read-out 
                  * the cell as a double, otherwise it will only return the formula as a text string.
                  */
-                for (int x = 0; x < _AreaHeight; x++)
+                for (int x = 0; x < ReadHeight; x++)
                 {
                     IRow row = sheet.GetRow(x + _StartRowNum);
                     if (row == null)
