@@ -61,9 +61,12 @@ namespace Privenex.ProcesoExcelSufijos.DA
             }
             catch
             {
-                // After a failed commit the transaction is rolled back and not replaced, so later
-                // calls on this context will fail. Discard it and create a new one.
-                transaction.Rollback();
+                // After a failed commit the transaction is no longer usable. Discard it, which
+                // does not throw, and create a new one while the connection is still open, so
+                // later calls on this context work and the commit error is the one thrown.
+                transaction.Dispose();
+                if (connection.State == ConnectionState.Open)
+                    transaction = connection.BeginTransaction();
                 throw;
             }
             transaction.Dispose();

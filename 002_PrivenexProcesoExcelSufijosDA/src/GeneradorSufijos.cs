@@ -88,12 +88,12 @@ namespace Privenex.ProcesoExcelSufijos.DA
                     if (sufijo2Letras[0] == 'Z')
                     {
                         decimal maxValor = 0;
-                        // Each match is read as es-AR first (comma decimal) and only falls back to
-                        // invariant culture when that fails; matches that parse under neither are
-                        // ignored.
+                        // Each match is read as es-AR first (comma decimal, no thousands
+                        // separator) and falls back to invariant culture (dot decimal) when that
+                        // fails; matches that parse under neither are ignored.
                         foreach (Match match in regexSufijoZ.Matches(valor))
                         {
-                            if (decimal.TryParse(match.Value, NumberStyles.Number, culturaArg, out decimal t))
+                            if (decimal.TryParse(match.Value, NumberStyles.AllowDecimalPoint, culturaArg, out decimal t))
                             {
                                 if (t > maxValor)
                                     maxValor = t;
@@ -134,7 +134,8 @@ namespace Privenex.ProcesoExcelSufijos.DA
                             var porcentajeString = match.Groups[1].Value;
 
                             decimal porcentaje = 0;
-                            if (decimal.TryParse(porcentajeString, NumberStyles.Number, culturaArg, out decimal t1))
+                            // Comma or dot decimal, as for Z suffixes.
+                            if (decimal.TryParse(porcentajeString, NumberStyles.AllowDecimalPoint, culturaArg, out decimal t1))
                             {
                                 porcentaje = t1;
                             }

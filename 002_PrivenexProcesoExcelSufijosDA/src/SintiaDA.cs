@@ -81,8 +81,9 @@ namespace Privenex.ProcesoExcelSufijos.DA
                         return false;
                     }
                 }
-                // Throws if a flag is shorter than two characters.
-                flags[i] = flags[i].Substring(0, 2);
+                // A flag shorter than two characters is kept whole, so it matches no required
+                // prefix.
+                flags[i] = flags[i].Substring(0, Math.Min(2, flags[i].Length));
             }
             flags = flags.Distinct().ToArray();
             // Because both sides are distinct sets, equal length plus equal sorted contents means

@@ -43,6 +43,18 @@ namespace Privenex.ProcesoExcelSufijos.Tests
 			}
 		}
 
+		[Theory]
+		[InlineData("AA(X)-BA01-BB00-", true)]
+		// Un flag de una letra no es ninguno de los prefijos
+		[InlineData("AA(X)-B-BB00-", false)]
+		public void ValidarSufijos_ComparaLosPrefijosConLosDeLaPosicion(string sufijos, bool valido)
+		{
+			using (var ctx = new ContextoDb(cs))
+			{
+				Assert.Equal(valido, new SintiaDA(ctx).ValidarSufijos("6109.10.00.000C", sufijos));
+			}
+		}
+
 		[Fact]
 		public void InsertSufijoEnArticuloCatalogo_ActualizaElArticuloQueExisteEInsertaElQueNo()
 		{

@@ -37,8 +37,10 @@ namespace Privenex.ProcesoExcelSufijos.Tests
 		[InlineData("ACME", "Tela 12,5 x 40", "60% algodón 40% poliéster", "Masculino", "AA(ACME)-ZA(000040)-BA02-BB01-")]
 		// Texto vacio, sin número; el segundo porcentaje por alias; Contiene
 		[InlineData("", "sin medida", "50% LANA 30% COTTON 20% SEDA", "ropa de MUJER", "AA()-ZA(000000)-BA01-BB02-")]
-		// Un solo material cae en "00"; ningún valor verdadero da el por defecto
-		[InlineData("X", "1.234", "100% LINO", "otro", "AA(X)-ZA(001234)-BA00-BB00-")]
+		// Un solo material cae en "00"; ningún valor verdadero da el por defecto; el punto también es decimal
+		[InlineData("X", "1.5", "100% LINO", "otro", "AA(X)-ZA(000002)-BA00-BB00-")]
+		// Porcentajes con punto decimal
+		[InlineData("X", "2", "60.5% ALGODON 39.5% POLIESTER", "Hombre", "AA(X)-ZA(000002)-BA02-BB01-")]
 		// Todos con el mismo porcentaje: ese grupo; Exacto no acepta el valor contenido
 		[InlineData("X", "3,2", "50% LINO 50% SEDA", "Hombre joven", "AA(X)-ZA(000004)-BA03-BB00-")]
 		// Un material que ningún sufijo nombra cae en "00"
