@@ -123,8 +123,9 @@ namespace InstaladorSQL
         private static void RealizarActualizacion(string connectionString, UpdateElement confUpdate)
         {
             // Only files whose bare name parses as an integer count; "7.sql" gives 7, "7a.sql" is
-            // ignored. Two files with the same number, e.g. "7.sql" and "07.sql", throw on Add.
-            string[] archivos = Directory.GetFiles(confUpdate.Path);
+            // ignored. Two files with the same number, e.g. "7.sql" and "07.sql", throw on Add. A
+            // relative folder resolves against the executable folder, as in CorrerScript.
+            string[] archivos = Directory.GetFiles(Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), confUpdate.Path));
             var archivosParsed = new Dictionary<int, string>();
             foreach (string path in archivos)
             {

@@ -48,7 +48,8 @@ namespace InstaladorSQL.Tests
                 UseShellExecute = false,
                 RedirectStandardOutput = true,
                 RedirectStandardInput = true,
-                WorkingDirectory = carpeta
+                // Como lo corre el README, desde otra carpeta que la del exe
+                WorkingDirectory = Path.GetTempPath()
             };
             using (var proceso = Process.Start(inicio))
             {
@@ -97,7 +98,7 @@ namespace InstaladorSQL.Tests
             File.WriteAllText(Path.Combine(carpetaUpdate, "leame.sql"), "no es sql");
 
             var (salida, _) = Correr(new[] { "scripts/TablasSufijosExcel.sql" },
-                new XElement("update", new XAttribute("path", carpetaUpdate), new XAttribute("valor", "ProcesoSufijos"), new XAttribute("baseDatos", baseDatos)));
+                new XElement("update", new XAttribute("path", "update"), new XAttribute("valor", "ProcesoSufijos"), new XAttribute("baseDatos", baseDatos)));
 
             Assert.Contains("Se han ejecutado los scripts correctamente", salida);
             Assert.Equal(2, Convert.ToInt32(Escalar("SELECT COUNT(*) FROM pasos")));
