@@ -77,8 +77,7 @@ namespace Privenex.LibReporteExcel4
 
         public void AgregarColumnaVacia(string Nombre)
         {
-            // An empty property makes the typed report return "" for every row. The dictionary
-            // report still indexes rows with that empty key.
+            // An empty property makes both reports return "" for every row.
             _columnas.Add(new ColumnaReporteExcel(Nombre , "", null));
         }
         /// <summary>
@@ -316,8 +315,8 @@ namespace Privenex.LibReporteExcel4
             else if (valor is bool)
             {
                 // The bool cell is written as a boolean, not a number, so this format's numeric
-                // conditions act only on how the cell value is shown.
-                return @"[=0]""Si"";[=1]""No""";
+                // conditions act only on how the cell value is shown: 1 (true) "Si", 0 "No".
+                return @"[=1]""Si"";[=0]""No""";
             }
             else if (valor is byte || valor is ushort || valor is short || valor is uint
                 || valor is int || valor is ulong || valor is long)

@@ -28,6 +28,11 @@ namespace Privenex.LibReporteExcel4
 
         protected override object ObtenerPropiedad(int indice, string nombreColumna)
         {
+            // An empty column gives "" for every row, as in the typed report.
+            if (string.IsNullOrWhiteSpace(nombreColumna))
+            {
+                return "";
+            }
             // A row missing the key throws KeyNotFoundException, which Generar wraps with the
             // column name.
             return _datos[indice][nombreColumna];

@@ -116,7 +116,7 @@ namespace Privenex.LibReporteExcel4.Tests
             Assert.Throws<InvalidOperationException>(() => libro.GenerarExcel());
         }
 
-        // Reporte de diccionarios en una segunda hoja, grabado a archivo, con fecha y nulo.
+        // Reporte de diccionarios en una segunda hoja, grabado a archivo, con fecha, nulo y una columna vacia.
         [Fact]
         public void GeneraElReporteDeDiccionarios()
         {
@@ -128,6 +128,7 @@ namespace Privenex.LibReporteExcel4.Tests
             }, "Resumen", "Resumen");
             reporte.AgregarColumna("Mes");
             reporte.AgregarColumna("Suma", "Total");
+            reporte.AgregarColumnaVacia("Notas");
             string archivo = Path.GetTempFileName();
             libro.GenerarExcel(archivo);
 
@@ -138,6 +139,7 @@ namespace Privenex.LibReporteExcel4.Tests
             Assert.Equal(new DateTime(2024, 3, 1), Celda(hoja, 2, 0).DateCellValue);
             Assert.Equal("dd/MM/yyyy", Celda(hoja, 2, 0).CellStyle.GetDataFormatString());
             Assert.Equal(CellType.Blank, Celda(hoja, 2, 1).CellType);
+            Assert.Equal("", Celda(hoja, 2, 2).StringCellValue);
         }
     }
 }
