@@ -20,10 +20,10 @@ namespace InstaladorSQL.Tests
 
         public InstaladorSqlTests()
         {
-            // tests/InstaladorSQL.Tests/bin/<Configuracion>/net48 -> 005_InstaladorSQL/bin/<Configuracion>/net48
+            // tests/InstaladorSQL.Tests/bin/<Configuracion>/net48 -> InstaladorSQL/bin/<Configuracion>/net48
             var salida = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/', '\\'));
             var raiz = salida.Parent.Parent.Parent.Parent.Parent.FullName;
-            var exe = Path.Combine(raiz, "005_InstaladorSQL", "bin", salida.Parent.Name, "net48");
+            var exe = Path.Combine(raiz, "InstaladorSQL", "bin", salida.Parent.Name, "net48");
             foreach (var archivo in Directory.GetFiles(exe, "*", SearchOption.AllDirectories))
             {
                 var destino = Path.Combine(carpeta, archivo.Substring(exe.Length + 1));

@@ -37,9 +37,9 @@ namespace Privenex.ProcesoExcelSufijos.Tests
 			var servidor = Environment.GetEnvironmentVariable("SQLSERVER_STANDIN") ?? "127.0.0.1,14330";
 			var cs = $"Data Source={servidor};Initial Catalog=Sufijos{Guid.NewGuid():N};User ID=sa;Password=x";
 			var dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
-			while (!Directory.Exists(Path.Combine(dir.FullName, "005_InstaladorSQL")))
+			while (!Directory.Exists(Path.Combine(dir.FullName, "InstaladorSQL")))
 				dir = dir.Parent;
-			var script = File.ReadAllText(Path.Combine(dir.FullName, "005_InstaladorSQL", "scripts", "TablasSufijosExcel.sql"));
+			var script = File.ReadAllText(Path.Combine(dir.FullName, "InstaladorSQL", "scripts", "TablasSufijosExcel.sql"));
 			using (var cn = new SqlConnection(cs))
 			{
 				cn.Open();
