@@ -62,7 +62,7 @@ public class ImportExportAppTests
     private Dictionary<string, object?> Order(Guid id) => _context.Records["Orders"].Single(r => (Guid)r["Id"]! == id);
 
     [Fact]
-    public async Task E1_lifecycle_and_action_identifiers()
+    public async Task Lifecycle_and_action_identifiers()
     {
         var (app, lifecycle) = await WorkspaceHost.StartApp(_context, _accessor);
 
@@ -75,7 +75,7 @@ public class ImportExportAppTests
     }
 
     [Fact]
-    public async Task E2_export_writes_the_records_in_scope_with_lookups_replaced()
+    public async Task Export_writes_the_records_in_scope_with_lookups_replaced()
     {
         var result = await Run(_actions.ExportExcel, new { Collection = "Orders", RecordsInculded = true }, policyConditions: new() { ["Region"] = "north" });
 
@@ -89,7 +89,7 @@ public class ImportExportAppTests
     }
 
     [Fact]
-    public async Task E2_export_without_an_exclusion_entry_replaces_lookups_names_the_table_and_imports_back()
+    public async Task Export_without_an_exclusion_entry_replaces_lookups_names_the_table_and_imports_back()
     {
         _context.AddCollection("Shipments", new() { ["Label"] = "Open shipments", ["I18n"] = null },
             new AttributeInfo { Name = "Id", Datatype = AttributeDataType.UniqueIdentifier },
@@ -109,7 +109,7 @@ public class ImportExportAppTests
     }
 
     [Fact]
-    public async Task E3_template_has_the_headers_and_no_records()
+    public async Task Template_has_the_headers_and_no_records()
     {
         var result = await Run(_actions.GetTemplate, new { Collection = "Orders", RecordsInculded = true });
 
@@ -122,7 +122,7 @@ public class ImportExportAppTests
     [Theory]
     [InlineData("orders.xlsx")]
     [InlineData("orders.xls")]
-    public async Task E4_import_updates_by_id_and_inserts_the_rest(string name)
+    public async Task Import_updates_by_id_and_inserts_the_rest(string name)
     {
         var file = File(name, "Orders\n" + OrderHeaders + "\n" +
             $"{WorkspaceHost.FirstOrder}|1|globex|12.5|2024-01-31|TRUE|North\n" +
@@ -148,7 +148,7 @@ public class ImportExportAppTests
     [InlineData("Orders", "orders.csv", "Number\n1", "FILE_FORMAT_NOT_SUPPORTED", "Invalid file format. Please upload an Excel file (.xls or .xlsx).")]
     [InlineData("Orders", "orders.xlsx", "Orders\nNumber [Integer]|Colour\n1|red", "INVALID_HEADER", "Colour")]
     [InlineData("Orders", "orders.xlsx", "Orders\nId|Region\n|North", "REQUIRED_ATTRIBUTE_MISSING", "Number")]
-    public async Task E4_import_error_codes(string collection, string name, string? rows, string code, string? info)
+    public async Task Import_error_codes(string collection, string name, string? rows, string code, string? info)
     {
         var file = rows switch
         {

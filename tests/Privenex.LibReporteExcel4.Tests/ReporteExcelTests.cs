@@ -44,7 +44,7 @@ namespace Privenex.LibReporteExcel4.Tests
             return hoja.GetRow(fila).GetCell(columna);
         }
 
-        // C1: titulo en la fila 0, encabezados, datos con la ruta anidada y el pie tras una fila vacia;
+        // Titulo en la fila 0, encabezados, datos con la ruta anidada y el pie tras una fila vacia;
         // una propiedad puede ir en dos columnas con distinto formato.
         [Theory]
         [InlineData(FormatoExcel.Xlsx, "Ventas")]

@@ -12,7 +12,7 @@ using Xunit;
 namespace Privenex.ProcesoExcelSufijos.Tests
 {
 	/// <summary>
-	/// Asignación de sufijos de un NCM (A4), exportación de sus sufijos (A5) y "Modificar Asignaciones" (A6)
+	/// Asignación de sufijos de un NCM, exportación de sus sufijos y "Modificar Asignaciones"
 	/// </summary>
 	public class AsignacionesTests
 	{

@@ -14,7 +14,7 @@ using Xunit;
 namespace Privenex.ProcesoExcelSufijos.Tests
 {
 	/// <summary>
-	/// "Cargar Excel" (A3): el libro, las hojas y los dialogos del flujo de carga, con el stand-in de SQL Server
+	/// "Cargar Excel": el libro, las hojas y los dialogos del flujo de carga, con el stand-in de SQL Server
 	/// </summary>
 	public class CargarExcelTests
 	{

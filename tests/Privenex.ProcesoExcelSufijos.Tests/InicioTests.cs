@@ -14,7 +14,7 @@ using Xunit;
 namespace Privenex.ProcesoExcelSufijos.Tests
 {
     /// <summary>
-    /// Arranque del programa (A1), busqueda de actualizaciones al cargar (A2) y el logger de log4net.
+    /// Arranque del programa, busqueda de actualizaciones al cargar y el logger de log4net.
     /// El XML de actualizacion es el archivo relativo que nombra el App.config de las pruebas.
     /// </summary>
     public class InicioTests
