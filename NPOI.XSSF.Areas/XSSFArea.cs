@@ -6,10 +6,10 @@ using System.Drawing;
 
 namespace NPOI.XSSF.UserModel
 {
-    public class XSSFArea : NPOI.SS.UserModel.IArea
+    public class XSSFArea : IArea
     {
         /// <summary>
-        /// This constant is not used by the code shown here.
+        /// Not used by the area itself.
         /// </summary>
         public const int INITIAL_CAPACITY = 5;
 
@@ -50,7 +50,7 @@ namespace NPOI.XSSF.UserModel
                         {
                             //Get the value and check to see if it is a date or a number and check to see if we should return it
 
-                            if (DateUtil.IsCellDateFormatted((NPOI.SS.UserModel.ICell)cell))
+                            if (DateUtil.IsCellDateFormatted(cell))
                             {
                                 // Date-formatted numbers hold the spreadsheet date serial. They
                                 // are returned as that serial only when IncludeDates is set, and
@@ -165,7 +165,7 @@ namespace NPOI.XSSF.UserModel
                     for (int c = 0; c < _AreaWidth; c++)
                     {
                         ICell cell = sheet.GetRow(r + _StartRowNum).GetCell(c + _StartColNum, MissingCellPolicy.CREATE_NULL_AS_BLANK);
-                        if (cell.CellType == CellType.Numeric && DateUtil.IsCellDateFormatted((NPOI.SS.UserModel.ICell)cell) && cell.CellType != CellType.Blank)
+                        if (cell.CellType == CellType.Numeric && DateUtil.IsCellDateFormatted(cell) && cell.CellType != CellType.Blank)
                         {
                             ret[r, c] = cell.DateCellValue.Value;
                         }
@@ -217,7 +217,7 @@ namespace NPOI.XSSF.UserModel
                             ret[r, c] = cell.CellFormula;
                             break;
                         case CellType.Numeric:
-                            if (DateUtil.IsCellDateFormatted((NPOI.SS.UserModel.ICell)cell))
+                            if (DateUtil.IsCellDateFormatted(cell))
                             {
                                 ret[r, c] = cell.DateCellValue.Value.ToString(DateTimeFormat);
                             }
@@ -379,7 +379,7 @@ namespace NPOI.XSSF.UserModel
         public void WriteDateArray(DateTime[,] Date2DCells, short DateFormat)
         {
             //Create a new cell style and stick it in a list
-            List<ICellStyle> ColorStyles = new List<ICellStyle>();
+            List<ICellStyle> Styles = new List<ICellStyle>();
 
             //Create 2 new cell formats
             ICellStyle CellStyle = book.CreateCellStyle();
@@ -409,18 +409,18 @@ namespace NPOI.XSSF.UserModel
                     // Both the original and the clone go into the list, so a cell already carrying
                     // one of these clones makes no further copy, and a style met again takes the
                     // clone listed right after it.
-                    if (!ColorStyles.Contains(CellStyle))
+                    if (!Styles.Contains(CellStyle))
                     {
-                        ColorStyles.Add(CellStyle);
+                        Styles.Add(CellStyle);
                         NewStyle = book.CreateCellStyle();
                         NewStyle.CloneStyleFrom(CellStyle);
-                        NewStyle.DataFormat = (short)DateFormat;
-                        ColorStyles.Add(NewStyle);
+                        NewStyle.DataFormat = DateFormat;
+                        Styles.Add(NewStyle);
                     }
                     else
                     {
-                        int Pos = ColorStyles.IndexOf(CellStyle);
-                        NewStyle = ColorStyles[Pos % 2 == 0 ? Pos + 1 : Pos];
+                        int Pos = Styles.IndexOf(CellStyle);
+                        NewStyle = Styles[Pos % 2 == 0 ? Pos + 1 : Pos];
                     }
                     XLCell.CellStyle = NewStyle;
                 }
@@ -476,7 +476,7 @@ namespace NPOI.XSSF.UserModel
                         XLCell = XLrow.CreateCell(_StartColNum + c);
                     }
                     tmpStyleArray[SourcePos++] = XLCell.CellStyle.Index;
-                    FullStyleArray[r, c] = (short)XLCell.CellStyle.Index;
+                    FullStyleArray[r, c] = XLCell.CellStyle.Index;
                 }
             }
 
@@ -497,9 +497,8 @@ namespace NPOI.XSSF.UserModel
                         short ArrayPos = 0;
                         foreach (int s in Styles)
                         {
-                            short i = (short)s;
                             XSSFCellStyle xlStyle = (XSSFCellStyle)book.CreateCellStyle();
-                            xlStyle = (XSSFCellStyle)((XSSFCellStyle)book.GetCellStyleAt(i)).Clone();
+                            xlStyle = (XSSFCellStyle)((XSSFCellStyle)book.GetCellStyleAt(s)).Clone();
                             xlStyle.BorderTop = BorderTopStyle;
                             xlStyle.BorderBottom = BorderBottomStyle;
                             xlStyle.BorderLeft = BorderLeftStyle;
@@ -523,7 +522,7 @@ namespace NPOI.XSSF.UserModel
                                     ICell XLCell = XLrow.GetCell(_StartColNum + c);
                                     // Maps the cell's original style index to its position in
                                     // Styles, then to the bordered copy made at that position.
-                                    XLCell.CellStyle = book.GetCellStyleAt((short)NewStyleArray[Styles.IndexOf(FullStyleArray[r, c])]);
+                                    XLCell.CellStyle = book.GetCellStyleAt(NewStyleArray[Styles.IndexOf(FullStyleArray[r, c])]);
                                 }
                             }
                         }

@@ -254,9 +254,8 @@ namespace NPOI.HSSF.UserModel
                 //iterates through the created styles and creates clones with different border style
                 
                 foreach(int style in Styles){
-                    short localstyle = (short)style;
                     HSSFCellStyle clonedStyle = (HSSFCellStyle)book.CreateCellStyle();
-                    clonedStyle.CloneStyleFrom(book.GetCellStyleAt(localstyle));
+                    clonedStyle.CloneStyleFrom(book.GetCellStyleAt(style));
                     clonedStyle.BorderTop = BorderTopStyle;
                     clonedStyle.BorderBottom = BorderBottomStyle;
                     clonedStyle.BorderLeft = BorderLeftStyle;
@@ -278,7 +277,7 @@ namespace NPOI.HSSF.UserModel
                         ICell c = r.GetCell(_StartColNum + y);
                         // The short index is widened to int for IndexOf, which matches the int
                         // values stored in Styles.
-                        c.CellStyle = book.GetCellStyleAt((short)lintStyleArray2[Styles.IndexOf(lintStyle2DCell[x, y])]);
+                        c.CellStyle = book.GetCellStyleAt(lintStyleArray2[Styles.IndexOf(lintStyle2DCell[x, y])]);
                         
                     }
                 }
