@@ -52,20 +52,20 @@ namespace Privenex.ProcesoExcelSufijos.DA
 
             // Four-letter suffixes are grouped by their first two letters so that each prefix
             // yields at most one code.
-            var sufijos4 = ncmModel.Sufijos.Where(n => n.SUFIJO.Length == 4).Select(n => n.SUFIJO.Substring(0, 2)).Distinct().ToList();
+            var prefijos4Letras = ncmModel.Sufijos.Where(n => n.SUFIJO.Length == 4).Select(n => n.SUFIJO.Substring(0, 2)).Distinct().ToList();
             var sufijos2 = ncmModel.Sufijos.Where(n => n.SUFIJO.Length == 2).Select(n => n.SUFIJO).ToList();
 
             var sb = new StringBuilder();
             var primero = true;
 
-            void AppendSufijo2Letras(string sufijo, string fd)
+            void AppendSufijo2Letras(string sufijo, string contenido)
             {
                 if (primero)
                     primero = false;
                 else
                     sb.Append("-");
 
-                sb.Append($"{sufijo}({fd})");
+                sb.Append($"{sufijo}({contenido})");
             };
 
             void AppendSufijo4Letras(string sufijo)
@@ -116,9 +116,9 @@ namespace Privenex.ProcesoExcelSufijos.DA
                 }
             }
 
-            foreach (var sufijo4Letras in sufijos4)
+            foreach (var prefijo in prefijos4Letras)
             {
-                IEnumerable<CampoSufijo> camposSufijos = ncmModel.CamposSufijos.Where(c => c.Sufijo.Substring(0, 2) == sufijo4Letras);
+                IEnumerable<CampoSufijo> camposSufijos = ncmModel.CamposSufijos.Where(c => c.Sufijo.Substring(0, 2) == prefijo);
 
                 var campoComposicion = camposSufijos.FirstOrDefault(c => c.EsComposicion);
                 if (campoComposicion != null)

@@ -73,11 +73,11 @@ new { campoSufijo.NCM, campoSufijo.Sufijo, campoSufijo.Columna, campoSufijo.PorD
                     if (campoSufijo.AliasComposicion != null)
                     {
                         // Aliases are deduplicated the same way as true values.
-                        foreach (var valorVerdadero in campoSufijo.AliasComposicion.Distinct(StringComparer.CurrentCultureIgnoreCase))
+                        foreach (var alias in campoSufijo.AliasComposicion.Distinct(StringComparer.CurrentCultureIgnoreCase))
                         {
                             db.Execute(
                                 "INSERT INTO [dbo].[AliasComposicionSufijosExcel] (NCM,Sufijo,Valor) VALUES (@NCM,@Sufijo,@Valor)",
-                                new { campoSufijo.NCM, campoSufijo.Sufijo, Valor = valorVerdadero });
+                                new { campoSufijo.NCM, campoSufijo.Sufijo, Valor = alias });
                         }
                     }
                 }

@@ -147,10 +147,10 @@ namespace Privenex.ProcesoExcelSufijos.DA
         public List<Sufijo> SelectSufijos(string Posicion)
         {
             List<Sufijo> Sufijos = db.Query<Sufijo>("ObtenerSufijos", new { Posicion }, commandType: CommandType.StoredProcedure).ToList();
-            IEnumerable<IGrouping<string, Sufijo>> TrabajoSufijos = Sufijos.Where(s => s.SUFIJO.Length == 4).GroupBy(s => s.SUFIJO.Substring(0, 2));
-            foreach (IGrouping<string, Sufijo> su in TrabajoSufijos)
+            IEnumerable<IGrouping<string, Sufijo>> GruposSufijos = Sufijos.Where(s => s.SUFIJO.Length == 4).GroupBy(s => s.SUFIJO.Substring(0, 2));
+            foreach (IGrouping<string, Sufijo> grupo in GruposSufijos)
             {
-                Sufijos.Add(new Sufijo() { SUFIJO = su.Key + "00", DETALLE = "NINGUNO" });
+                Sufijos.Add(new Sufijo() { SUFIJO = grupo.Key + "00", DETALLE = "NINGUNO" });
             }
 
             return Sufijos;
