@@ -46,7 +46,7 @@ namespace Privenex.ProcesoExcelSufijos
                             Program.log.Error("Error al procesar excel", ex);
                             MessageBoxConTextbox.Mostrar("Hubo un error al procesar el excel", ex.Message, "Error", MessageBoxIcon.Error);
                             progressDialog.Cerrar();
-                            return (false, (DataTable)null);
+                            return (false, null);
                         }
                     )).ContinueWith(TryCatchHelpers.TryCatch<(bool, DataTable), (bool, List<NcmModel>, IEnumerable<string>, string), Exception>(
                         t =>
@@ -62,13 +62,13 @@ namespace Privenex.ProcesoExcelSufijos
                                return ProcesarNcms(t.Result.Item2, progressDialog);
                             }
                             else
-                                return (false, (List<NcmModel>)null, (IEnumerable<string>)null, (string)null);
+                                return (false, null, null, null);
                         },
                         ex => 
                         {
                             Program.log.Error("Error al procesar excel", ex);
                             MessageBoxConTextbox.Mostrar("Hubo un error al procesar el excel", ex.Message, "Error", MessageBoxIcon.Error);
-                            return (false, (List<NcmModel>)null, (IEnumerable<string>)null, (string)null);
+                            return (false, null, null, null);
                         }
                     ), CancellationToken.None, TaskContinuationOptions.OnlyOnRanToCompletion, TaskScheduler.Default).ContinueWith(t => {
                         try
@@ -110,19 +110,19 @@ namespace Privenex.ProcesoExcelSufijos
 
         private (bool, DataTable) ImportarExcel(string pathExcel)
         {
-            var i = new ImportadorExcel(openFileDialog1.FileName);
-            var nombresHojas = i.GetNombresHojas();
+            var importador = new ImportadorExcel(pathExcel);
+            var nombresHojas = importador.GetNombresHojas();
             // A workbook with a single sheet is loaded without asking the user to pick one.
             if (nombresHojas.Count == 1)
             {
-                return (true, i.GetDataTable(nombresHojas.First()));
+                return (true, importador.GetDataTable(nombresHojas.First()));
             }
             else
             {
                 var (result, nombreHoja) = FormSeleccionarHoja.Mostrar(nombresHojas);
                 if (result == DialogResult.OK)
                 {
-                    return (true, i.GetDataTable(nombreHoja));
+                    return (true, importador.GetDataTable(nombreHoja));
                 }
                 else
                     return (false, null);
@@ -189,7 +189,7 @@ namespace Privenex.ProcesoExcelSufijos
                         }
                     }
 
-                    //progream
+                    //progreso
                     progressDialog.ActualizarProgressBar(++avance);
                 }
 
@@ -214,7 +214,7 @@ namespace Privenex.ProcesoExcelSufijos
                     ncm.PonerEnRojo = ncm.CamposSufijos == null || !ncm.CamposSufijos.Any();
                     ncms.Add(ncm);
 
-                    //progream
+                    //progreso
                     progressDialog.ActualizarProgressBar(ncms.Count);
                 }
 

@@ -356,7 +356,7 @@ namespace Privenex.ProcesoExcelSufijos
 				}
 				catch (System.Exception ex)
 				{
-					Privenex.ProcesoExcelSufijos.Program.log.Error("Error al generar Excel con sufijos de NCM", ex);
+					Program.log.Error("Error al generar Excel con sufijos de NCM", ex);
 					MessageBoxConTextbox.Mostrar("Error al generar Excel con sufijos de NCM", ex.Message, "Error", MessageBoxIcon.Error);
 				}
 			}
