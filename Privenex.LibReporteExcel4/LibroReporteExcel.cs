@@ -97,8 +97,7 @@ namespace Privenex.LibReporteExcel4
         internal ISheet CrearHoja(string nombreHoja)
         {
             // CreateSheet throws on a duplicate sheet name, so each report needs its own name.
-            ISheet sheet = wb.CreateSheet(nombreHoja);          
-            return sheet;
+            return wb.CreateSheet(nombreHoja);
         }
         /// <summary>
         /// Agrega un estilo de fuente a los reportes excel generados

@@ -109,7 +109,7 @@ namespace Privenex.LibReporteExcel4
                     if (!string.IsNullOrWhiteSpace(Columnas[i].Propiedad))
                     {
                         string[] Paths = Columnas[i].Propiedad.Split('.');
-                        var expr = (Expression)Paths.Aggregate((Expression)parameter, Expression.Property);
+                        var expr = Paths.Aggregate((Expression)parameter, Expression.Property);
                         var getterExpr = Expression.Lambda<Func<T, object>>(
                             Expression.Convert(expr, typeof(object)),
                             parameter);
