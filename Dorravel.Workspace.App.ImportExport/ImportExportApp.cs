@@ -172,7 +172,7 @@ public class ImportExportApp : DorravelWorkspaceAppBase, IImportExportApp
                 fetchedRecords = result.Data as List<Dictionary<string, object>> ?? [];
             }
 
-            var getCollectionInformationParamerters = new DorravelWorkspaceComponentActionRequest()
+            var getCollectionInformationRequest = new DorravelWorkspaceComponentActionRequest()
             {
                 Action = Actions.Get().Provider().Database().GetRecords,
                 Data = new GetRecordsModel()
@@ -180,7 +180,7 @@ public class ImportExportApp : DorravelWorkspaceAppBase, IImportExportApp
                     Collection = "HWS_PROVIDER_DATABASE_COLLECTION_INFORMATION",
                 }
             };
-            var collectionInformationResult = await _componentContext.Actions.RunAction(getCollectionInformationParamerters);
+            var collectionInformationResult = await _componentContext.Actions.RunAction(getCollectionInformationRequest);
             if (!collectionInformationResult.Success || collectionInformationResult.Data == null)
                 throw new InvalidOperationException("Collection information not found");
 
@@ -413,7 +413,7 @@ public class ImportExportApp : DorravelWorkspaceAppBase, IImportExportApp
             if (collectionInformation != null)
             {
                 collectionLabel = collectionInformation["Label"]?.ToString() ?? collection;
-                string? i18n = collectionInformation["I18n"]?.ToString() ?? null;
+                string? i18n = collectionInformation["I18n"]?.ToString();
                 if (!String.IsNullOrWhiteSpace(i18n))
                 {
                     var getUserLocaleRequest = new DorravelWorkspaceComponentActionRequest
@@ -469,9 +469,9 @@ public class ImportExportApp : DorravelWorkspaceAppBase, IImportExportApp
                                             if (translations != null && translations.Any(x => x.ContainsKey("I18n") && x.ContainsKey("Locale") && x["I18n"] == i18nId && x["Locale"] == localeId))
                                             {
                                                 var translation = translations.FirstOrDefault(x => x.ContainsKey("I18n") && x.ContainsKey("Locale") && x["I18n"] == i18nId && x["Locale"] == localeId);
-                                                string? label_translation = translation?["Translation"];
-                                                if (!string.IsNullOrWhiteSpace(label_translation))
-                                                    collectionLabel = label_translation;
+                                                string? labelTranslation = translation?["Translation"];
+                                                if (!string.IsNullOrWhiteSpace(labelTranslation))
+                                                    collectionLabel = labelTranslation;
                                             }
                                         }
                                     }
@@ -858,7 +858,7 @@ public class ImportExportApp : DorravelWorkspaceAppBase, IImportExportApp
 
                     foreach (var attribute in collectionAttributes!)
                     {
-                        string key = attribute.Name.ToString();
+                        string key = attribute.Name;
                         // With default attributes included, those columns skip lookup and type
                         // conversion and keep their cell text.
                         if (includeDefaultAttributes && defaultAttributeNames.Contains(key)) continue;
@@ -958,8 +958,8 @@ public class ImportExportApp : DorravelWorkspaceAppBase, IImportExportApp
                         // An Id that is not a Guid throws here and ends the import through the
                         // generic catch. Updates sent for earlier rows stay applied.
                         Guid? recordId = Guid.Parse(record["Id"]?.ToString()!);
-                        var recordExits = collectionRecords.FirstOrDefault(r => r.ContainsKey("Id") && Guid.Parse(r["Id"].ToString()) == recordId);
-                        if (recordExits != null)
+                        var recordExists = collectionRecords.FirstOrDefault(r => r.ContainsKey("Id") && Guid.Parse(r["Id"].ToString()) == recordId);
+                        if (recordExists != null)
                         {
                             PrepareDefaultAttributes(record, userId, isCreateMode: false, includeDefaultAttributes);
                             var updateRecordByIdRequest = new DorravelWorkspaceComponentActionRequest
