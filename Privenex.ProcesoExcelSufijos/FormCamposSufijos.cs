@@ -319,9 +319,8 @@ namespace Privenex.ProcesoExcelSufijos
 		private void dataGridView1_CellFormatting(object sender, System.Windows.Forms.DataGridViewCellFormattingEventArgs e)
 		{
 			// Boolean cells show "Sí" or "No" instead of True or False.
-			if (e.Value is bool)
+			if (e.Value is bool valor)
 			{
-				bool valor = (bool)e.Value;
 				e.Value = valor ? "Sí" : "No";
 				e.FormattingApplied = true;
 			}
