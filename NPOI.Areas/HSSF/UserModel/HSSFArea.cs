@@ -212,7 +212,7 @@ namespace NPOI.HSSF.UserModel
                 List<int> Styles = new List<int>();
                 
                 int[] lintStyleArray= new int [_AreaWidth * _AreaHeight];
-                int[] lintStyleArray2 = new int[_AreaWidth * _AreaHeight];
+                int[] lintClonedStyleArray = new int[_AreaWidth * _AreaHeight];
 
                 // Style index of each cell by position, kept so the second pass can map a cell's
                 // own style to the clone made for it.
@@ -239,7 +239,7 @@ namespace NPOI.HSSF.UserModel
                  }
 
                 // Distinct style indexes, in first-seen order. Their position in Styles is the
-                // slot of the matching clone in lintStyleArray2.
+                // slot of the matching clone in lintClonedStyleArray.
                 foreach (int i in lintStyleArray)
                 {
                     if(!Styles.Contains(i))
@@ -247,7 +247,7 @@ namespace NPOI.HSSF.UserModel
                  }
 
                 
-                // Clones are written in the same order as Styles. So lintStyleArray2[k] is the
+                // Clones are written in the same order as Styles. So lintClonedStyleArray[k] is the
                 // bordered copy of style Styles[k], and only the first Styles.Count slots are
                 // filled.
                 short ptr = 0;
@@ -265,7 +265,7 @@ namespace NPOI.HSSF.UserModel
                     clonedStyle.LeftBorderColor = BorderLeftColor;
                     clonedStyle.RightBorderColor = BorderRightcolor;
 
-                    lintStyleArray2[ptr++] = clonedStyle.Index;
+                    lintClonedStyleArray[ptr++] = clonedStyle.Index;
                 }
                 // Every row and cell here was created by the first pass, so GetRow and GetCell
                 // return non-null for the whole area.
@@ -277,7 +277,7 @@ namespace NPOI.HSSF.UserModel
                         ICell c = r.GetCell(_StartColNum + y);
                         // The short index is widened to int for IndexOf, which matches the int
                         // values stored in Styles.
-                        c.CellStyle = book.GetCellStyleAt(lintStyleArray2[Styles.IndexOf(lintStyle2DCell[x, y])]);
+                        c.CellStyle = book.GetCellStyleAt(lintClonedStyleArray[Styles.IndexOf(lintStyle2DCell[x, y])]);
                         
                     }
                 }
