@@ -1401,8 +1401,8 @@ public class ImportExportApp : DorravelWorkspaceAppBase, IImportExportApp
                         // Image cells are read as a JSON number list and each number is cast to a
                         // byte, keeping only its low byte; for example 300 becomes 44. This reads
                         // the "[1,2,255]" shape that SetCellValue writes for byte arrays.
-                        uint[] placeholderArray = JsonSerializer.Deserialize<uint[]>(curRecord[key].ToString()!)!;
-                        curRecord[key] = placeholderArray.Select(x => (byte)x).ToArray();
+                        uint[] numbers = JsonSerializer.Deserialize<uint[]>(curRecord[key].ToString()!)!;
+                        curRecord[key] = numbers.Select(x => (byte)x).ToArray();
                         break;
                     case "IntegerArray":
                         curRecord[key] = JsonSerializer.Deserialize<int[]>(curRecord[key].ToString()!)!;
